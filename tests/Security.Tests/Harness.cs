@@ -2,12 +2,14 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net.Sockets;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Xml;
 using Quasato.Windows.Live.SSOServer;
 using Xunit;
 
-// The tests share the server's port and the stand-ins' logs, so they run one at a time.
+// The tests share the server's port, the stand-ins' logs and the event log, so they run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Quasato.Windows.Live.Tests
@@ -21,6 +23,7 @@ namespace Quasato.Windows.Live.Tests
         public const string Alice = "alice@" + LiveDomain;
 
         public static readonly string Root = FindRoot();
+        public static readonly string ServerExe = Path.Combine(Root, "004_QuasatoWindowsLiveSSOServer", "src", "bin", "Debug", "Quasato.Windows.Live.SSOServer.exe");
         public static readonly string EventLogFolder = Path.Combine(Path.GetTempPath(), "quasato-eventlog-" + Guid.NewGuid().ToString("N"));
 
         static Harness()
@@ -34,6 +37,25 @@ namespace Quasato.Windows.Live.Tests
             string dir = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(dir, "Security.slnx"))) dir = Path.GetDirectoryName(dir);
             return dir;
+        }
+
+        /// <summary>
+        /// GetSLT in server mode, once the server at this port answers.
+        /// </summary>
+        public static string GetSLTWhenUp(int port)
+        {
+            for (int attempt = 0; ; attempt++)
+            {
+                try
+                {
+                    return new SSOClient.SSOClient("localhost", port, "QUASATO\\svc", "svcpass").GetSLT(Alice);
+                }
+                catch (SocketException)
+                {
+                    if (attempt == 100) throw;
+                    Thread.Sleep(200);
+                }
+            }
         }
 
         public static string LastEventLogEntry()
@@ -72,7 +94,7 @@ namespace Quasato.Windows.Live.Tests
         /// </summary>
         public static string ServerCopy(params string[] settings)
         {
-            string built = Path.Combine(Root, "004_QuasatoWindowsLiveSSOServer", "src", "bin", "Debug");
+            string built = Path.GetDirectoryName(ServerExe);
             string copy = Path.Combine(Path.GetTempPath(), "quasato-server-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(copy);
             foreach (string file in Directory.GetFiles(built)) File.Copy(file, Path.Combine(copy, Path.GetFileName(file)));
@@ -104,8 +126,7 @@ namespace Quasato.Windows.Live.Tests
     }
 
     /// <summary>
-    /// The SSO server's net.tcp host, opened in this process as the service opens it, for the
-    /// tests of the "Server" collection.
+    /// The SSO server's net.tcp host, opened in this process as the service opens it.
     /// </summary>
     public class ServerHost : IDisposable
     {
@@ -120,8 +141,22 @@ namespace Quasato.Windows.Live.Tests
         }
     }
 
-    [CollectionDefinition("Server")]
-    public class ServerCollection : ICollectionFixture<ServerHost>
+    /// <summary>
+    /// The built SSO server run as a service by mono-service, as the README runs it.
+    /// </summary>
+    public class ServerService : IDisposable
     {
+        readonly Process _service = Harness.Start("mono-service", "--debug -l:" + Harness.ServerExe + ".lock " + Harness.ServerExe);
+
+        public ServerService()
+        {
+            Harness.GetSLTWhenUp(11000);
+        }
+
+        public void Dispose()
+        {
+            Harness.Run("kill", "-TERM " + _service.Id);
+            Assert.True(_service.WaitForExit(20000), "the service did not stop");
+        }
     }
 }

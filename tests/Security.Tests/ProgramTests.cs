@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Net.Sockets;
-using System.Threading;
 using Xunit;
 using Client = Quasato.Windows.Live.SSOClient.SSOClient;
 
@@ -14,27 +13,7 @@ namespace Quasato.Windows.Live.Tests
     /// </summary>
     public class ProgramTests
     {
-        static readonly string ServerExe = Path.Combine(Harness.Root, "004_QuasatoWindowsLiveSSOServer", "src", "bin", "Debug", "Quasato.Windows.Live.SSOServer.exe");
         const string UnknownThumbprint = "00112233445566778899AABBCCDDEEFF00112233";
-
-        /// <summary>
-        /// GetSLT in server mode, once the server at this port answers.
-        /// </summary>
-        static string GetSLTWhenUp(int port)
-        {
-            for (int attempt = 0; ; attempt++)
-            {
-                try
-                {
-                    return new Client("localhost", port, "QUASATO\\svc", "svcpass").GetSLT(Harness.Alice);
-                }
-                catch (SocketException)
-                {
-                    if (attempt == 100) throw;
-                    Thread.Sleep(200);
-                }
-            }
-        }
 
         /// <summary>
         /// Ends what is left of a server copy's processes when a test fails half way.
@@ -47,7 +26,7 @@ namespace Quasato.Windows.Live.Tests
         [Fact]
         public void HelpPrintsTheUsage()
         {
-            string output = Harness.Run("mono", ServerExe + " /help");
+            string output = Harness.Run("mono", Harness.ServerExe + " /help");
             Assert.Contains("Quasato Institute SSO Server Service - Console Mode Help", output);
             Assert.Contains("/install\n>> This will install the service.", output);
             Assert.Contains("/console\n>> This will run the service in console mode.", output);
@@ -65,7 +44,7 @@ namespace Quasato.Windows.Live.Tests
                 string line;
                 while ((line = server.StandardOutput.ReadLine()) != null && !line.Contains("net.tcp://")) { }
                 Assert.Equal("net.tcp://localhost:11001/SSOServer", line.Trim());
-                Assert.Equal(string.Empty, GetSLTWhenUp(11001));
+                Assert.Equal(string.Empty, Harness.GetSLTWhenUp(11001));
                 Assert.Contains("No certificate with thumbprint " + UnknownThumbprint, Harness.LastEventLogEntry());
                 // Mono sets the terminal up when ReadKey first runs and may drop a key sent before.
                 for (int press = 0; press < 10 && !server.HasExited; press++)
@@ -89,7 +68,7 @@ namespace Quasato.Windows.Live.Tests
             using (Process service = Harness.Start("mono-service", "--debug -l:" + exe + ".lock " + exe))
             try
             {
-                Assert.Equal(string.Empty, GetSLTWhenUp(11002));
+                Assert.Equal(string.Empty, Harness.GetSLTWhenUp(11002));
                 Assert.Contains("/nonexistent/client.pfx", Harness.LastEventLogEntry());
                 Harness.Run("kill", "-TERM " + service.Id);
                 Assert.True(service.WaitForExit(20000), "the service did not stop");
@@ -104,8 +83,8 @@ namespace Quasato.Windows.Live.Tests
         [Fact]
         public void InstallAndUninstallRunTheInstallers()
         {
-            Assert.DoesNotContain("Exception", Harness.Run("mono", ServerExe + " /install"));
-            Assert.DoesNotContain("Exception", Harness.Run("mono", ServerExe + " /uninstall"));
+            Assert.DoesNotContain("Exception", Harness.Run("mono", Harness.ServerExe + " /install"));
+            Assert.DoesNotContain("Exception", Harness.Run("mono", Harness.ServerExe + " /uninstall"));
         }
     }
 }

@@ -7,8 +7,7 @@ namespace Quasato.Windows.Live.Tests
     /// <summary>
     /// The SSO server's host called by SSOClient in server mode, and SSOClient in client mode.
     /// </summary>
-    [Collection("Server")]
-    public class ServerTests
+    public class ServerTests : IClassFixture<ServerHost>
     {
         static Client ServerClient()
         {

@@ -5,10 +5,9 @@ namespace Quasato.Windows.Live.Tests
 {
     /// <summary>
     /// LiveEDUPart on the example page, rendered by the example host as the README runs it.
-    /// Server access goes through the SSO server's host in this process.
+    /// Server access goes through the SSO server running as a service.
     /// </summary>
-    [Collection("Server")]
-    public class WebPartTests
+    public class WebPartTests : IClassFixture<ServerService>
     {
         static string Render(string query)
         {
