@@ -43,11 +43,11 @@ namespace System.DirectoryServices.AccountManagement
             LdapConnection connection = Connect();
             try
             {
-                LdapEntry rootdse = connection.Search("", LdapConnection.SCOPE_BASE, "(objectClass=*)", new string[] { "namingContexts" }, false).next();
+                LdapEntry rootdse = Search(connection, "", LdapConnection.SCOPE_BASE, "(objectClass=*)", new string[] { "namingContexts" })[0];
                 _container = rootdse.getAttribute("namingContexts").StringValueArray[0];
                 if (userName != null)
                 {
-                    List<LdapEntry> users = Search(connection, "(uid=" + Escape(userName) + ")");
+                    List<LdapEntry> users = Search(connection, _container, LdapConnection.SCOPE_SUB, "(uid=" + Escape(userName) + ")", null);
                     if (users.Count != 1) throw new InvalidOperationException("No single directory user " + userName + ".");
                     connection.Bind(LdapConnection.Ldap_V3, users[0].DN, password);
                     _userdn = users[0].DN;
@@ -65,7 +65,7 @@ namespace System.DirectoryServices.AccountManagement
             LdapConnection connection = Connect();
             try
             {
-                return Search(connection, filter);
+                return Search(connection, _container, LdapConnection.SCOPE_SUB, filter, null);
             }
             finally
             {
@@ -81,10 +81,13 @@ namespace System.DirectoryServices.AccountManagement
             return connection;
         }
 
-        private List<LdapEntry> Search(LdapConnection connection, string filter)
+        /// <summary>
+        /// Reads every result, so that no reply is still arriving when the connection closes.
+        /// </summary>
+        private static List<LdapEntry> Search(LdapConnection connection, string searchbase, int scope, string filter, string[] attributes)
         {
             List<LdapEntry> entries = new List<LdapEntry>();
-            LdapSearchResults results = connection.Search(_container, LdapConnection.SCOPE_SUB, filter, null, false);
+            LdapSearchResults results = connection.Search(searchbase, scope, filter, attributes, false);
             while (results.hasMore()) entries.Add(results.next());
             return entries;
         }
