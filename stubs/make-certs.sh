@@ -18,9 +18,10 @@ for name in server client; do
     -extfile <(echo "$ext") -out $name.crt 2>/dev/null
   openssl pkcs12 -export -legacy -in $name.crt -inkey $name.key -passout pass:$pass -out $name.pfx
 done
-# cert-sync takes the whole bundle, so the system's roots stay trusted beside the test CA.
+# cert-sync takes the whole bundle, so the system's roots stay trusted beside the test CA; a
+# second pass adds a new test CA where an older one of the same name was only removed.
 cat /etc/ssl/certs/ca-certificates.crt ca.crt > trusted.crt
-cert-sync --quiet trusted.crt
+cert-sync --quiet trusted.crt && cert-sync --quiet trusted.crt
 certmgr -add -c -m My client.crt >/dev/null
 certmgr -importKey -c -m -p $pass My client.pfx >/dev/null
 echo "test certificates in $dir"
