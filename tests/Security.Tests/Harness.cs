@@ -58,10 +58,13 @@ namespace Quasato.Windows.Live.Tests
             }
         }
 
+        /// <summary>
+        /// Mono numbers the entries' files 1.log, 2.log and so on.
+        /// </summary>
         public static string LastEventLogEntry()
         {
             return File.ReadAllText(new DirectoryInfo(Path.Combine(EventLogFolder, "Application")).GetFiles()
-                .OrderBy(file => file.LastWriteTimeUtc).Last().FullName);
+                .OrderBy(file => int.Parse(Path.GetFileNameWithoutExtension(file.Name))).Last().FullName);
         }
 
         public static Process Start(string file, string arguments)
