@@ -1,3 +1,4 @@
+using System.Security.Cryptography.X509Certificates;
 using Quasato.Windows.Live.Library;
 using Xunit;
 using Client = Quasato.Windows.Live.SSOClient.SSOClient;
@@ -40,6 +41,15 @@ namespace Quasato.Windows.Live.Tests
         {
             Client client = new Client(12345, string.Empty, 300, "/etc/ssl/quasato/client.pfx", "quasato");
             Harness.AssertIssued(client.GetRedirectionURL(Harness.Alice, LiveServiceTypes.Photo), Harness.Alice);
+            Harness.AssertTokenIssued(client.GetSLT(Harness.Alice), Harness.Alice);
+        }
+
+        [Fact]
+        public void ClientModeByThumbprint()
+        {
+            // stubs/make-certs.sh put the client certificate with its key in the machine's store.
+            string thumbprint = new X509Certificate2("/etc/ssl/quasato/client.crt").Thumbprint;
+            Client client = new Client(12345, string.Empty, 300, thumbprint);
             Harness.AssertTokenIssued(client.GetSLT(Harness.Alice), Harness.Alice);
         }
 
