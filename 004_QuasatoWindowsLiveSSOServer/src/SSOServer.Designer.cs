@@ -14,7 +14,8 @@ namespace Quasato.Windows.Live.SSOServer
 
         protected override void OnStart(string[] args)
         {
-            ServiceManager.StartService();
+            System.Collections.Generic.List<string> starterrors = ServiceManager.StartService();
+            if (starterrors.Count > 0) throw new System.ApplicationException(string.Join(System.Environment.NewLine, starterrors.ToArray()));
         }
         protected override void OnStop()
         {

@@ -81,6 +81,25 @@ namespace Quasato.Windows.Live.Tests
         }
 
         [Fact]
+        public void AServiceWhoseHostCannotOpenDoesNotKeepRunning()
+        {
+            string exe = Harness.ServerCopy("Port", "11003");
+            TcpListener taken = new TcpListener(System.Net.IPAddress.Any, 11003);
+            taken.Start();
+            using (Process service = Harness.Start("mono-service", "--debug -l:" + exe + ".lock " + exe))
+            try
+            {
+                Assert.True(service.WaitForExit(20000), "the service runs without its host");
+                Assert.NotEqual(0, service.ExitCode);
+            }
+            finally
+            {
+                taken.Stop();
+                Kill(exe);
+            }
+        }
+
+        [Fact]
         public void InstallAndUninstallRunTheInstallers()
         {
             Assert.DoesNotContain("Exception", Harness.Run("mono", Harness.ServerExe + " /install"));
