@@ -91,9 +91,10 @@ namespace Quasato.Windows.Live.Security
 
                     if (ctx != null)
                     {
+                        using (ctx)
                         try
                         {
-                            ExtendedUserPrincipal lPrincipal = ExtendedUserPrincipal.FindByIdentity(ctx, lUsername);
+                            using (ExtendedUserPrincipal lPrincipal = ExtendedUserPrincipal.FindByIdentity(ctx, lUsername))
                             if (lPrincipal != null)
                             {
                                 // Properties are tried in configuration order, so the first listed

@@ -16,7 +16,7 @@ namespace System.DirectoryServices.AccountManagement
         Domain
     }
 
-    public class PrincipalContext
+    public class PrincipalContext : IDisposable
     {
         private string _host;
         private int _port = 389;
@@ -97,9 +97,16 @@ namespace System.DirectoryServices.AccountManagement
         {
             return value.Replace("\\", "\\5c").Replace("*", "\\2a").Replace("(", "\\28").Replace(")", "\\29").Replace("\0", "\\00");
         }
+
+        /// <summary>
+        /// Each call opens and closes its own connection, so nothing is held open to release.
+        /// </summary>
+        public void Dispose()
+        {
+        }
     }
 
-    public class Principal
+    public class Principal : IDisposable
     {
         private LdapEntry _entry;
 
@@ -129,6 +136,13 @@ namespace System.DirectoryServices.AccountManagement
         {
             LdapAttribute attribute = _entry == null ? null : _entry.getAttribute(attributeName);
             return attribute == null ? new object[0] : (object[])attribute.StringValueArray;
+        }
+
+        /// <summary>
+        /// The entry is read when the principal is found; no connection stays open to release.
+        /// </summary>
+        public void Dispose()
+        {
         }
     }
 
