@@ -62,9 +62,9 @@ namespace Quasato.Windows.Live.WebParts {
         private string _liveedudomain;
         private string _liveeduimageurl;
 
-        private bool _displaymaillogin;
+        private bool _displaymaillogin = true;
         private string _mailimageurl;
-        private bool _displayskydrivelogin;
+        private bool _displayskydrivelogin = true;
         private string _skydriveimageurl;
         private bool _displaycalendarlogin;
         private string _calendarimageurl;
@@ -481,9 +481,9 @@ namespace Quasato.Windows.Live.WebParts {
                 // Add the top image control to the OffsetCell
                 OffsetCell.Controls.Add(MyEDUImage);
                 // Add the Mail image control to CellOne
-                CellOne.Controls.Add(MyMailImage);
+                if (_displaymaillogin) CellOne.Controls.Add(MyMailImage);
                 // Add the SkyDrive image control to the CellTwo
-                CellTwo.Controls.Add(MySkyDriveImage);
+                if (_displayskydrivelogin) CellTwo.Controls.Add(MySkyDriveImage);
                 // Add the label to CellThree
                 CellThree.Controls.Add(MyLabel);
                 // Add the offset cell to the new row

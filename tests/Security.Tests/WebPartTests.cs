@@ -9,9 +9,9 @@ namespace Quasato.Windows.Live.Tests
     /// </summary>
     public class WebPartTests : IClassFixture<ServerService>
     {
-        static string Render(string query)
+        static string Render(string query, string example = null)
         {
-            return Harness.Run("mono", Path.Combine(Harness.Root, "example", "bin", "Host.exe") + " \"" + query + "\"");
+            return Harness.Run("mono", Path.Combine(example ?? Path.Combine(Harness.Root, "example"), "bin", "Host.exe") + " \"" + query + "\"");
         }
 
         static void AssertSignInLinks(string html, string windowsliveid)
@@ -51,6 +51,18 @@ namespace Quasato.Windows.Live.Tests
             string html = Render("user=QUASATO%5Ccarol&AccessType=Server");
             Assert.Contains("window.open(&#39;http://mail.live.com&#39;)", html);
             Assert.Contains("window.open(&#39;http://skydrive.live.com&#39;)", html);
+        }
+
+        [Fact]
+        public void DisplayMailLoginFalseInWebConfigHidesTheMailButton()
+        {
+            string example = Path.Combine(Path.GetTempPath(), "quasato-example-" + System.Guid.NewGuid().ToString("N"));
+            Harness.Run("cp", "-r " + Path.Combine(Harness.Root, "example") + " " + example);
+            string config = Path.Combine(example, "web.config");
+            File.WriteAllText(config, File.ReadAllText(config).Replace("<appSettings>", "<appSettings><add key=\"DisplayMailLogin\" value=\"false\" />"));
+            string html = Render("user=QUASATO%5Calice", example);
+            Assert.DoesNotContain("images/mail.png", html);
+            Assert.Contains("src=\"images/skydrive.png\"", html);
         }
 
         [Fact]
