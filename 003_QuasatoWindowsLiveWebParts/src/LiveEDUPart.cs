@@ -734,7 +734,7 @@ namespace Quasato.Windows.Live.WebParts {
                 // Create a new instance of the Active Directory Email Security Provider
                 ActiveDirectoryEmailSecurity ADES = new ActiveDirectoryEmailSecurity();
                 // Check if Active Directory account is being impersonated
-                if (_activedirectoryuser == string.Empty || _activedirectorypassword == string.Empty) {
+                if (string.IsNullOrEmpty(_activedirectoryuser) || string.IsNullOrEmpty(_activedirectorypassword)) {
                     // Grab the Windows Live ID from the Security Provider
                     return ADES.GetWindowsLiveID(WindowLiveID, "DOMAIN=" + _activedirectorydomain + ";PROPERTY=" + _activedirectoryproperty, _liveedudomain);
                 }
