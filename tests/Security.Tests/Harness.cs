@@ -23,7 +23,7 @@ namespace Quasato.Windows.Live.Tests
         public const string Alice = "alice@" + LiveDomain;
 
         public static readonly string Root = FindRoot();
-        public static readonly string ServerExe = Path.Combine(Root, "004_QuasatoWindowsLiveSSOServer", "src", "bin", "Debug", "Quasato.Windows.Live.SSOServer.exe");
+        public static readonly string ServerExe = Path.Combine(Root, "src", "Quasato.Windows.Live.SSOServer", "bin", "Debug", "Quasato.Windows.Live.SSOServer.exe");
         public static readonly string EventLogFolder = Path.Combine(Path.GetTempPath(), "quasato-eventlog-" + Guid.NewGuid().ToString("N"));
 
         static Harness()
