@@ -40,9 +40,7 @@ namespace Quasato.Windows.Live.Security
             }
             else if (hValue != null && hValue.Length > 0 && typeof(valuetype) == typeof(string))
             {
-                object toString = hValue[0].ToString();
-                return (valuetype)toString;
-                
+                return (valuetype)(object)hValue[0].ToString();
             }
             else return default(valuetype);
         }
