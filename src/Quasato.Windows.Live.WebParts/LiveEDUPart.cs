@@ -708,19 +708,19 @@ namespace Quasato.Windows.Live.WebParts {
         private string GetLiveAccount() {
             // Set a default starting point
             bool SharePointAccess = true;
-            // Set the nullable WinLive ID
-            string WindowLiveID = string.Empty;
+            // Set the login name
+            string LoginName = string.Empty;
             // Try to get access to the SharePoint Context
             try {
                 // Attempt to get the current user
-                WindowLiveID = SPContext.Current.Web.CurrentUser.LoginName;
+                LoginName = SPContext.Current.Web.CurrentUser.LoginName;
             }
             // SharePoint context not available
             catch {
                 // Flag the error
                 SharePointAccess = false;
                 // Grab the ASP.NET context user instead
-                WindowLiveID = System.Web.HttpContext.Current.User.Identity.Name;
+                LoginName = System.Web.HttpContext.Current.User.Identity.Name;
             }
             // ACCESS TYPE - SHAREPOINT
             if (SharePointAccess && this._accountstore == AccountStoreTypes.SharePoint) {
@@ -736,12 +736,12 @@ namespace Quasato.Windows.Live.WebParts {
                 // Check if Active Directory account is being impersonated
                 if (string.IsNullOrEmpty(_activedirectoryuser) || string.IsNullOrEmpty(_activedirectorypassword)) {
                     // Grab the Windows Live ID from the Security Provider
-                    return ADES.GetWindowsLiveID(WindowLiveID, "DOMAIN=" + _activedirectorydomain + ";PROPERTY=" + _activedirectoryproperty, _liveedudomain);
+                    return ADES.GetWindowsLiveID(LoginName, "DOMAIN=" + _activedirectorydomain + ";PROPERTY=" + _activedirectoryproperty, _liveedudomain);
                 }
                 // It will be impersonated   
                 else {
                     // Grab the Windows Live ID from the Security Provider  
-                    return ADES.GetWindowsLiveID(WindowLiveID, "DOMAIN=" + _activedirectorydomain + ";PROPERTY=" + _activedirectoryproperty + ";USER=" + _activedirectoryuser + ";PASSWORD=" + _activedirectorypassword, _liveedudomain);
+                    return ADES.GetWindowsLiveID(LoginName, "DOMAIN=" + _activedirectorydomain + ";PROPERTY=" + _activedirectoryproperty + ";USER=" + _activedirectoryuser + ";PASSWORD=" + _activedirectorypassword, _liveedudomain);
                 }
             }
         }
